@@ -8,12 +8,11 @@ using Xunit;
 // in parallel.
 public class ContestSetupFormTests
 {
-    private readonly string dataHome;
     private readonly string setupPath;
 
     public ContestSetupFormTests()
     {
-        dataHome = Path.Combine(Path.GetTempPath(), "ContestSetupTests-" + Guid.NewGuid().ToString("N"));
+        string dataHome = Path.Combine(Path.GetTempPath(), "ContestSetupTests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataHome);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
         setupPath = Path.Combine(dataHome, "WSJT-X", "MITALIX_ContestSetup.txt");

@@ -207,9 +207,8 @@ internal class ContestSetupForm : Form
 
             string[] lines = File.ReadAllLines(setupPath);
 
-            for (int i = 0; i < lines.Length; i++)
+            foreach (string line in lines)
             {
-                string line = lines[i];
                 string t = (line ?? "").Trim();
 
                 if (t.Length == 0) continue;

@@ -258,10 +258,9 @@ internal class ContestSetupForm : Form
         try
         {
             // false truncates the file, so each save replaces the whole setup rather than
-            // appending to it.
-            StreamWriter w = new StreamWriter(setupPath, false);
-
-            try
+            // appending to it. Disposing flushes the writer, so the file is complete before the
+            // success message is shown.
+            using (StreamWriter w = new StreamWriter(setupPath, false))
             {
                 // A blank or whitespace-only call falls back to the default. Saved text is
                 // uppercased, but loaded text is shown as it is in the file.
@@ -274,12 +273,6 @@ internal class ContestSetupForm : Form
                 // BONUS_POINTS=150.
                 w.WriteLine("BONUS_POINTS=" + ((int)bonusBox.Value).ToString(CultureInfo.InvariantCulture));
                 w.WriteLine("NOTE=MITALIX Contest Setup utility. Logger reads this file live.");
-            }
-            finally
-            {
-                // Disposing flushes the writer, so the file is complete before the success message
-                // is shown.
-                if (w != null) w.Dispose();
             }
 
             if (showMessage)
